@@ -1,0 +1,28 @@
+namespace zenneNia.Model
+{
+    using System;
+    using System.Xml.Linq;
+
+    public class ConfigData
+    {
+        public ConfigData(string configFilePath)
+        {
+            LoadConfigDataFromXml(configFilePath);
+        }
+
+        public void LoadConfigDataFromXml(string configFilePath)
+        {
+            // Loading throws if the file is missing or isn't well-formed XML, so the constructor
+            // fails too.
+            XElement xElement = XElement.Load(configFilePath);
+
+            // The explicit string casts give null, not an exception, when the attribute or element
+            // is absent.
+            ZenneNiaConfig zenneNiaConfig = new ZenneNiaConfig
+            {
+                TestAttribute = (string)xElement.Attribute("TestAttribute"),
+                TestElement = (string)xElement.Element("TestElement")
+            };
+        }
+    }
+}
