@@ -18,9 +18,9 @@ namespace zenneNia
 		/// Captured once when the class is first used, so later culture changes on the thread do
 		/// not affect it.
 		/// </summary>
-		protected static CultureInfo _ci = Thread.CurrentThread.CurrentUICulture;
+		protected static CultureInfo _ci = System.Threading.Thread.CurrentThread.CurrentUICulture;
 		protected System.Configuration.Configuration appConfig =
-			ConfigurationManager.OpenExeConfiguration
+			System.Configuration.ConfigurationManager.OpenExeConfiguration
 				(
 					System.Reflection.Assembly.GetExecutingAssembly().Location
 				);

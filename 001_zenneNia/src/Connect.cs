@@ -50,7 +50,7 @@ namespace zenneNia
             // add zenneNia popup menu to all the places it needs to exist
             // solution popup
             CommandBarPopup popupMenu = _menuManager.CreatePopupMenu("Solution", _rm.GetString("zenneNiaMenuCaption"));
-            OpenManagerCommand openManagerCommand = new OpenManagerCommand(_application, _addInInstance, _menuManager, popupMenu);
+            Commands.OpenManagerCommand openManagerCommand = new Commands.OpenManagerCommand(_application, _addInInstance, _menuManager, popupMenu);
             _menuManager.AddCommandMenu(popupMenu, openManagerCommand, 1);
 
             // project popup
@@ -60,6 +60,18 @@ namespace zenneNia
             // folder popup
             popupMenu = _menuManager.CreatePopupMenu("Folder", _rm.GetString("zenneNiaMenuCaption"));
             _menuManager.AddCommandMenu(popupMenu, new CreateDbmlCommand(_application, _addInInstance, _menuManager, popupMenu), 1);
+        }
+
+        /// <summary>
+        /// Keeps the host and the add-in, and builds the menus each time a solution opens.
+        /// </summary>
+        public void OnConnection(object application, ext_ConnectMode connectMode, object addInInst, ref Array custom)
+        {
+            _application = (DTE2)application;
+            _addInInstance = (AddIn)addInInst;
+            _menuManager = new MenuManager(_application);
+            _appEvents = _application.Events.SolutionEvents;
+            _appEvents.Opened += new _dispSolutionEvents_OpenedEventHandler(SolutionEvents_Opened);
         }
 
         public void OnDisconnection(Extensibility.ext_DisconnectMode disconnectMode, ref Array custom)

@@ -39,7 +39,7 @@ namespace zenneNia
                 string assemblyPath = Context.Parameters["AssemblyPath"];
                 // The folder is everything before the last backslash of AssemblyPath, e.g.
                 // "C:\X\AddIns\a.dll" gives "C:\X\AddIns".
-                string directoryPath = assemblyPath.Substring(0, assemblyPath.LastIndexOf("\\"));
+                string directoryPath = assemblyPath.Substring(0, assemblyPath.LastIndexOf(Path.DirectorySeparatorChar));
 
                 if (Directory.Exists(directoryPath))
                 {

@@ -45,7 +45,7 @@ namespace zenneNia.Commands
             string errorMessage = string.Empty;
 
             // need to handle the case where lots of items are selected - then an error message is shown when the form is displayed
-            if (solutionExplorer.SelectedItems.Length > 1)
+            if (((object[])solutionExplorer.SelectedItems).Length > 1)
             {
                 errorMessage = "Please select a single folder or project.";
             }

@@ -19,6 +19,9 @@ using Table = zenneNia.CodeGen.Models.Table;
 
 namespace zenneNia.UI
 {
+    using FileUtil = zenneNia.CodeGen.Util.FileUtil;
+    using LogUtil = zenneNia.CodeGen.Util.LogUtil;
+
     public partial class DBManager : UserControl, IChildUserControl
     {
         DbmlData _dbml = null;
@@ -447,7 +450,7 @@ namespace zenneNia.UI
 
                         // For type Product this is the folder Views\Product and the namespace
                         // Shop.Views.Product when the web project is Shop.
-                        string viewFolder = projectViewsFolderName + "\\" + dbmlTable.Type.Name;
+                        string viewFolder = projectViewsFolderName + Path.DirectorySeparatorChar + dbmlTable.Type.Name;
                         string destinationFolder = Path.Combine(webProjectFolder, viewFolder);
                         string viewsNamespace  = projectViewsNamespace + "." + dbmlTable.Type.Name;
 

@@ -13,6 +13,9 @@ using zenneNia.Util;
 
 namespace zenneNia.UI
 {
+    using FileUtil = zenneNia.CodeGen.Util.FileUtil;
+    using LogUtil = zenneNia.CodeGen.Util.LogUtil;
+
     public partial class DatabaseList : UserControl, IChildUserControl
     {
         List<DbmlData> _dbmls;

@@ -11,6 +11,8 @@ using zenneNia.Util;
 
 namespace zenneNia.UI
 {
+    using LogUtil = zenneNia.CodeGen.Util.LogUtil;
+
     public partial class RemoveTables : UserControl, IChildUserControl
     {
         /// <summary>

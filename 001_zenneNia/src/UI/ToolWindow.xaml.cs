@@ -11,7 +11,9 @@ using Microsoft.VisualStudio.CommandBars;
 
 namespace zenneNia.UI
 {
-    public partial class ToolWindow : Window, IUserControlParent
+    using LogUtil = zenneNia.CodeGen.Util.LogUtil;
+
+    public partial class ToolWindow : System.Windows.Window, IUserControlParent
     {
         protected ConfigData _configData;
 
@@ -180,7 +182,7 @@ namespace zenneNia.UI
         {
             try
             {
-                string relativeFolderPath = AddInUtil.GetRelativeFolderPath(ContainingProject, FolderPath + "\\");
+                string relativeFolderPath = AddInUtil.GetRelativeFolderPath(ContainingProject, FolderPath + System.IO.Path.DirectorySeparatorChar);
 
                 // Only append .dbml if it's not already there.
                 string dbmlName = txtDbmlName.Text;

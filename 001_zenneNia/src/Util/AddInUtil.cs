@@ -22,7 +22,7 @@ namespace zenneNia.Util{
         /// </summary>
         public static string GetProjectFilePath(Project project){
             if (IsWebProject(project)){
-                return project.Properties.Item("FullPath").Value.ToString() + "\\";
+                return project.Properties.Item("FullPath").Value.ToString() + Path.DirectorySeparatorChar;
             } else {
                 return project.FullName;
             }
@@ -53,7 +53,7 @@ namespace zenneNia.Util{
             string projPath = AddInUtil.GetProjectFilePath(project);
 
             //we need only the folder name, strip off the filename
-            string rootFolder = FileUtil.GetFolderPath(projPath);
+            string rootFolder = CodeGen.Util.FileUtil.GetFolderPath(projPath);
 
             //strip all stuff before that root folder in the filePath
             filePath = filePath.Replace(rootFolder, string.Empty);
@@ -61,8 +61,8 @@ namespace zenneNia.Util{
             // After stripping the root, the remainder starts with a backslash, so turning
             // backslashes into dots yields the leading dot that joins onto the project name.
             // Throws if no backslash remains.
-            string finalFolder = filePath.Substring(0, filePath.LastIndexOf("\\"));
-            finalFolder = finalFolder.Replace("\\", ".");
+            string finalFolder = filePath.Substring(0, filePath.LastIndexOf(Path.DirectorySeparatorChar));
+            finalFolder = finalFolder.Replace(Path.DirectorySeparatorChar, '.');
 
             // Uses the project's display name rather than its folder name, so the two must match
             // for the namespace to follow the folders.
@@ -81,15 +81,15 @@ namespace zenneNia.Util{
             string projPath = AddInUtil.GetProjectFilePath(project);
 
             //we need only the folder name, strip off the filename
-            string rootFolder = FileUtil.GetFolderPath(projPath);
+            string rootFolder = CodeGen.Util.FileUtil.GetFolderPath(projPath);
 
             //strip all stuff before that root folder in the filePath
             filePath = filePath.Replace(rootFolder, string.Empty);
 
             // Replace strips every occurrence of the root text, not only the prefix, so a root
             // repeated deeper in the path also disappears.
-            result = filePath.Substring(0, filePath.LastIndexOf("\\"));
-            if (result.StartsWith("\\")){
+            result = filePath.Substring(0, filePath.LastIndexOf(Path.DirectorySeparatorChar));
+            if (result.StartsWith(Path.DirectorySeparatorChar.ToString())){
                 result = result.Substring(1);                
             }
 
@@ -109,7 +109,7 @@ namespace zenneNia.Util{
             }else if (o is EnvDTE.Project) {
                 EnvDTE.Project p = (EnvDTE.Project)o;
                 if (IsWebProject(p)){
-                    result = p.Properties.Item("FullPath").Value.ToString() + "\\";
+                    result = p.Properties.Item("FullPath").Value.ToString() + Path.DirectorySeparatorChar;
                 } else {
                     result = p.FullName;
                 }
@@ -235,7 +235,7 @@ namespace zenneNia.Util{
                             }
                         }
                     }catch (Exception ex){
-                        LogUtil.EventLogMessage("get_Filenames(0) failed for projectItem - " + pItem.Name, ex, ex.StackTrace);
+                        CodeGen.Util.LogUtil.EventLogMessage("get_Filenames(0) failed for projectItem - " + pItem.Name, ex, ex.StackTrace);
                     }
 
                     if (shouldCheckForSubitems) {

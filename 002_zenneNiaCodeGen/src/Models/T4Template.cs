@@ -1,3 +1,4 @@
+extern alias VSInterfaces;
 namespace zenneNia.CodeGen.Models
 {
     using System;
@@ -5,6 +6,7 @@ namespace zenneNia.CodeGen.Models
     using System.Collections.Generic;
 
     using Microsoft.VisualStudio.TextTemplating.VSHost;
+    using VSInterfaces::Microsoft.VisualStudio.TextTemplating.VSHost;
     using Microsoft.VisualStudio.Shell;
     using Microsoft.VisualStudio.Shell.Interop;
 

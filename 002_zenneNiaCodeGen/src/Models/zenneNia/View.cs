@@ -11,7 +11,7 @@ namespace zenneNia.CodeGen.Models.zenneNia
 	/// A T4 view whose settings are injected as generated field declarations rather than set on a
 	/// template object.
 	/// </summary>
-	public class View : T4Template
+	public class View : global::zenneNia.CodeGen.T4.T4Template
 	{
 		private string _dataContextClass { get; set; }
 
@@ -29,7 +29,7 @@ namespace zenneNia.CodeGen.Models.zenneNia
 			 * templateName is the name of the file without the extension. We could have tacked on a parameter like extension =
 			 * or somehting but this will work, 99% of the time.
 			 */
-			this.TemplateFileName = Path.Combine(T4Template.TemplatePath, templateName + @".tt");
+			this.TemplateFileName = Path.Combine(this.TemplatePath, templateName + @".tt");
 			this._dataContextClass = dataContextClass;
 
 			_viewNamespace = viewNamespace;

@@ -1,4 +1,4 @@
-namespace zenneNia.Model
+namespace zenneNia.CodeGen.Models
 {
     using System;
     using System.Xml.Linq;
@@ -8,6 +8,14 @@ namespace zenneNia.Model
         public ConfigData(string configFilePath)
         {
             LoadConfigDataFromXml(configFilePath);
+        }
+
+        /// <summary>
+        /// The settings file zenneNia.config sits beside the solution file.
+        /// </summary>
+        public static string GetConfigFilePath(string solutionFileName)
+        {
+            return System.IO.Path.Combine(System.IO.Path.GetDirectoryName(solutionFileName), "zenneNia.config");
         }
 
         public void LoadConfigDataFromXml(string configFilePath)

@@ -1,4 +1,4 @@
-namespace zenneNia.Model
+namespace zenneNia.CodeGen.Models
 {
     /// <summary>
     /// Either property stays null when its value isn't present in the settings file.
