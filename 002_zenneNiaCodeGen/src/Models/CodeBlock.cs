@@ -1,6 +1,4 @@
-using System;
 using CodeSmith.Engine;
-using Microsoft.Win32;
 
 namespace zenneNia.CodeGen.Models
 {
@@ -11,14 +9,17 @@ namespace zenneNia.CodeGen.Models
 	public class CodeBlock
 	{
 		private static string _templatePath = string.Empty;
+		/// <summary>
+		/// The folder of the .cst templates: the registry value that the T4 templates read, with the
+		/// same error when it is missing.
+		/// </summary>
 		public static string TemplatePath
 		{
 			get
 			{
 				if (string.IsNullOrEmpty(_templatePath))
 				{
-					_templatePath = (Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\zenneNia", "TemplatePath", "") ?? "").ToString();
-					if (string.IsNullOrEmpty(_templatePath)) { throw new Exception(@"TemplatePath not found or is null in registry: HKEY_LOCAL_MACHINE\Software\zenneNia\TemplatePath"); };
+					_templatePath = new T4.T4Template(null).TemplatePath;
 				}
 				return _templatePath;
 			}
