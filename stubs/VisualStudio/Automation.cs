@@ -41,11 +41,6 @@ namespace VisualStudio
 			return collection;
 		}
 
-		public object Get(string property)
-		{
-			return _values[property];
-		}
-
 		public Automation Set(string property, object value)
 		{
 			_values[property] = value;

@@ -57,7 +57,6 @@ namespace VisualStudio
 				.Set("MainWindow", mainWindow).Set("SourceControl", sourceControl)
 				.Set("CommandBars", Automation.Collection<CommandBars>(commandBars));
 			AddIn = Automation.Create<AddIn>();
-			Automation.Of(AddIn).Set("Name", "zenneNia");
 		}
 
 		public DTE2 DTE { get; private set; }
@@ -67,20 +66,6 @@ namespace VisualStudio
 		/// The files whose custom tool was run, in order.
 		/// </summary>
 		public List<string> CustomToolRuns { get; } = new List<string>();
-
-		/// <summary>
-		/// Selects the objects (the solution, projects or project items) in Solution Explorer.
-		/// </summary>
-		public void Select(params object[] selection)
-		{
-			object[] items = selection.Select(o =>
-			{
-				UIHierarchyItem item = Automation.Create<UIHierarchyItem>();
-				Automation.Of(item).Set("Object", o);
-				return (object)item;
-			}).ToArray();
-			Automation.Of(DTE.ToolWindows.SolutionExplorer).Set("SelectedItems", items);
-		}
 
 		private Project CreateProject(string projectFile)
 		{
@@ -154,7 +139,7 @@ namespace VisualStudio
 			Automation.Of(vsItem).On("RunCustomTool", args => { CustomToolRuns.Add(path); return null; });
 
 			Automation.Of(item).Set("Name", Path.GetFileName(path)).Set("SubProject", null).Set("ContainingProject", project)
-				.Set("Object", vsItem).Set("Kind", isFolder ? Constants.vsProjectItemKindPhysicalFolder : Constants.vsProjectItemKindPhysicalFile)
+				.Set("Object", vsItem)
 				.Set("Properties", Automation.Collection<Properties>(new List<Property> { CreateProperty("CustomTool", string.Empty) }))
 				.Set("ProjectItems", isFolder ? CreateItems(project, path) : Automation.Collection<ProjectItems>(new List<ProjectItem>()))
 				.On("get_FileNames", args => isFolder ? path + Path.DirectorySeparatorChar : path);
@@ -201,7 +186,7 @@ namespace VisualStudio
 						return null;
 					});
 				}
-				Automation.Of(control).Set("Type", args[0]).Set("Caption", string.Empty).Set("TooltipText", string.Empty);
+				Automation.Of(control).Set("Caption", string.Empty).Set("TooltipText", string.Empty);
 				int before = args[3] is int ? Math.Min((int)args[3] - 1, controls.Count) : controls.Count;
 				controls.Insert(before, control);
 				return control;

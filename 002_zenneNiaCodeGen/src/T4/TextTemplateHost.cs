@@ -53,8 +53,9 @@ namespace zenneNia.CodeGen.T4
 		public bool LoadIncludeText(string requestFileName, out string content, out string location)
 		{
 			location = ResolvePath(requestFileName);
-			content = File.Exists(location) ? File.ReadAllText(location) : string.Empty;
-			return File.Exists(location);
+			bool found = File.Exists(location);
+			content = found ? File.ReadAllText(location) : string.Empty;
+			return found;
 		}
 
 		public void LogErrors(CompilerErrorCollection errors)
