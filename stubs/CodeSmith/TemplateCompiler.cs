@@ -19,12 +19,29 @@ namespace CodeSmith.Engine
 		private static readonly Regex AttributePattern = new Regex(@"(?<name>\w+)\s*=\s*""(?<value>[^""]*)""");
 
 		/// <summary>
-		/// Compiles the template file and returns a new instance of its class; a template that does
-		/// not compile throws with the compiler's errors.
+		/// Compiled template classes by template text, so that one template rendered for many
+		/// tables is compiled once.
+		/// </summary>
+		private static readonly Dictionary<string, System.Type> Compiled = new Dictionary<string, System.Type>();
+
+		/// <summary>
+		/// Returns a new instance of the template file's class, compiling it when its text is new; a
+		/// template that does not compile throws with the compiler's errors.
 		/// </summary>
 		public static CodeTemplate CreateInstance(string templateFile)
 		{
 			string content = File.ReadAllText(templateFile);
+			System.Type templateType;
+			if (!Compiled.TryGetValue(content, out templateType))
+			{
+				templateType = Compile(templateFile, content);
+				Compiled[content] = templateType;
+			}
+			return (CodeTemplate)Activator.CreateInstance(templateType);
+		}
+
+		private static System.Type Compile(string templateFile, string content)
+		{
 			string inherits = typeof(CodeTemplate).FullName;
 			List<string> imports = new List<string> { "System" };
 			HashSet<string> references = new HashSet<string> { "System.dll", "System.Core.dll", typeof(CodeTemplate).Assembly.Location };
@@ -95,7 +112,7 @@ namespace CodeSmith.Engine
 				}
 				throw new Exception(message.ToString());
 			}
-			return (CodeTemplate)results.CompiledAssembly.CreateInstance("GeneratedTemplate");
+			return results.CompiledAssembly.GetType("GeneratedTemplate");
 		}
 
 		private static void AppendText(StringBuilder body, string text)
