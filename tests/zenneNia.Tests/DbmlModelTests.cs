@@ -166,11 +166,19 @@ namespace zenneNia.Tests
 			Assert.Equal("System.String", DbmlUtil.GetDbmlTypeFromDbType("NChar", "10"));
 			Assert.Equal("System.Decimal", DbmlUtil.GetDbmlTypeFromDbType("Money", "8"));
 			Assert.Equal("UNDEFINED", DbmlUtil.GetDbmlTypeFromDbType("geography", "0"));
+			Assert.Equal("System.String", DbmlUtil.GetDbmlTypeFromDbType("NVarCharMax", "-1"));
+			Assert.Matches("^'[0-9A-Fa-f-]{36}'$", DbmlUtil.GetValidTypeValueForDB("System.Guid"));
 
 			Assert.Equal("NVarChar(50) NOT NULL", DbmlUtil.GetDbmlDbType("NVarChar", "50", false, false, 0, 0));
 			Assert.Equal("Decimal(10,2)", DbmlUtil.GetDbmlDbType("Decimal", "0", true, false, 10, 2));
 			Assert.Equal("Int NOT NULL IDENTITY", DbmlUtil.GetDbmlDbType("Int", "4", false, true, 0, 0));
 			Assert.Equal("VarBinary(MAX)", DbmlUtil.GetDbmlDbType("VarBinaryMax", "-1", true, false, 0, 0));
+		}
+
+		[Fact]
+		public void TableNameIsThePartAfterTheSchema()
+		{
+			Assert.Equal("product", DbmlUtil.GetTableNameFromDbmlTableName("dbo", "dbo.product"));
 		}
 	}
 }

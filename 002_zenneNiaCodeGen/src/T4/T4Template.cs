@@ -73,7 +73,7 @@ namespace zenneNia.CodeGen.T4
 
 			result = CreateEmptyResult(templ);
 			CollectErrorsAndWarningIntoTheResult( host, result );
-			if ( !host.Errors.HasErrors )
+			if ( !host.Errors.HasErrors && !host.Errors.HasWarnings )
 			{
 				result.Result = RunResult.Success;
 			}

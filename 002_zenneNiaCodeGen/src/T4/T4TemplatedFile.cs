@@ -114,9 +114,9 @@ namespace zenneNia.CodeGen.T4
 				{
 					TemplateRunResult result = null;
 					sb.Append(this._codeBlocks[i].Render(out result));
-					// Any non-success run aborts the whole file before anything is written, so no
-					// partial output reaches disk.
-					if (result.Result != RunResult.Success)
+					// A run with errors aborts the whole file before anything is written, so no
+					// partial output reaches disk; warnings alone do not.
+					if (result.Result == RunResult.Error)
 					{
 						throw new Exception(string.Format("Failed to render file - {0}", this.FileName));
 					}

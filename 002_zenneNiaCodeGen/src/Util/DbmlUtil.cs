@@ -33,9 +33,9 @@ namespace zenneNia.CodeGen.Util
 
 		public static string GetTableNameFromDbmlTableName( string schemaName, string dbmlTableName )
 		{
-			// Keeps only the text before the first dot; schemaName is not used, and a name with no
-			// dot throws.
-			string tableName = dbmlTableName.Substring( 0, dbmlTableName.IndexOf( "." ) );		
+			// Keeps only the text after the first dot; schemaName is not used, and a name with no
+			// dot is returned whole.
+			string tableName = dbmlTableName.Substring( dbmlTableName.IndexOf( "." ) + 1 );		
 			return tableName;
 		}
 
@@ -183,10 +183,10 @@ namespace zenneNia.CodeGen.Util
 			{
 				case "nvarchar":
 				case "varchar":
-				// "varcharmax" is the lower-cased SMO SqlDataType name for VarChar(MAX).
-				// "nvarcharmax" has no case here, so it falls to the default and gives
-				// "UNDEFINED".
+				// "varcharmax" and "nvarcharmax" are the lower-cased SMO SqlDataType names for
+				// VarChar(MAX) and NVarChar(MAX).
 				case "varcharmax":
+				case "nvarcharmax":
 					dbmlType = "System.String";
 					break;
 				case "bigint":
@@ -698,7 +698,7 @@ namespace zenneNia.CodeGen.Util
 					val = "'t'";
 					break;
 				case "system.guid":
-					val = "38CD15C0-66F1-4aa7-92A5-837093516A44";
+					val = "'38CD15C0-66F1-4aa7-92A5-837093516A44'";
 					break;
 				default:
 					val = "1";

@@ -7,21 +7,25 @@ namespace zenneNia.CodeGen.Util
     {
         public static void EventLogMessage(string message)
         {
-            EventLog eventLog = new EventLog { Source = "zenneNiaLinqToSqlGenerator" };
-            eventLog.WriteEntry(message);
+            using (EventLog eventLog = new EventLog { Source = "zenneNiaLinqToSqlGenerator" })
+            {
+                eventLog.WriteEntry(message);
+            }
         }
 
         public static void EventLogMessage(string message, Exception innerException, string stackTrace)
         {
             // Uses a different Source from the one-argument overload. A null innerException leaves
             // an empty message line.
-            EventLog eventLog = new EventLog();
-            eventLog.Source = "zenneNia";
-            string exMessage = string.Empty;
-            if(innerException != null)
-                exMessage = innerException.Message;
+            using (EventLog eventLog = new EventLog())
+            {
+                eventLog.Source = "zenneNia";
+                string exMessage = string.Empty;
+                if(innerException != null)
+                    exMessage = innerException.Message;
 
-            eventLog.WriteEntry(message + "\nInnerException:\n" + exMessage + "\nStack Trace:\n" + stackTrace);
+                eventLog.WriteEntry(message + "\nInnerException:\n" + exMessage + "\nStack Trace:\n" + stackTrace);
+            }
         }
 
     }
