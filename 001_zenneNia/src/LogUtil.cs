@@ -10,11 +10,13 @@ namespace zenneNia
         /// <param name="message">The message to log.</param>
         public static void EventLogMessage(string message)
         {
-            EventLog log = new EventLog();
-            log.Source = "zenneNia.Installer";
-            // If the source is not yet registered, WriteEntry registers it under the Application
-            // log, which needs administrator rights.
-            log.WriteEntry(message);
+            using (EventLog log = new EventLog())
+            {
+                log.Source = "zenneNia.Installer";
+                // If the source is not yet registered, WriteEntry registers it under the Application
+                // log, which needs administrator rights.
+                log.WriteEntry(message);
+            }
         }
     }
 }

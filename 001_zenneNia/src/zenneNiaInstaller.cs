@@ -67,10 +67,12 @@ namespace zenneNia
                 string customAddInLocation = Path.Combine(installationPath, "AddIns");
 
                 //Delete the registry value to the folder
-                RegistryKey settings = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\VisualStudio\9.0\AutomationOptions\LookInFolders", true);
-                // The value name is the full add-ins folder path, so it must match
-                // installationPath plus "AddIns" character for character.
-                settings.DeleteValue(customAddInLocation);
+                using (RegistryKey settings = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\VisualStudio\9.0\AutomationOptions\LookInFolders", true))
+                {
+                    // The value name is the full add-ins folder path, so it must match
+                    // installationPath plus "AddIns" character for character.
+                    settings.DeleteValue(customAddInLocation);
+                }
             }
             catch (Exception ex)
             {

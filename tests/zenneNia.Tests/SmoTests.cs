@@ -151,6 +151,9 @@ namespace zenneNia.Tests
 			Assert.Equal("Never", synced.Type.Columns[0].UpdateCheck);
 			Assert.Equal("note", synced.Type.Columns.Last().Name);
 			Assert.Equal("System.String", synced.Type.Columns.Last().Type);
+
+			Table dropped = new Table { Name = "dbo.discount", Type = new CodeGen.Models.Type { Name = "Discount" } };
+			Assert.Same(dropped, SmoUtil.SyncDbmlTableWithDatabase(_database.SmoDatabase(), dropped));
 		}
 
 		[Fact]

@@ -61,6 +61,7 @@ namespace zenneNia.Commands
             {
                 Debug.WriteLine(ex.Message);
                 Debug.WriteLine(ex.StackTrace);
+                System.Windows.MessageBox.Show(ex.Message);
             }
         }
     }

@@ -77,16 +77,17 @@ namespace zenneNia.UI {
         private Database GetDbFromConnectionString(string connectionString) {
             Database db = null;
             try {
-                SqlConnection sqlConn = new SqlConnection(connectionString);
-                Server sqlServer = new Server(new ServerConnection(sqlConn));
-                string initialCatalog = GetInitialCatalogFromConnectionString(connectionString);
-                if (sqlServer != null) {
-                    foreach (Database searchDb in sqlServer.Databases) {
-                        // The comparison is ordinal and case-sensitive, and the value is not
-                        // trimmed.
-                        if (searchDb.Name == initialCatalog) {
-                            db = searchDb;
-                            break;
+                using (SqlConnection sqlConn = new SqlConnection(connectionString)) {
+                    Server sqlServer = new Server(new ServerConnection(sqlConn));
+                    string initialCatalog = GetInitialCatalogFromConnectionString(connectionString);
+                    if (sqlServer != null) {
+                        foreach (Database searchDb in sqlServer.Databases) {
+                            // The comparison is ordinal and case-sensitive, and the value is not
+                            // trimmed.
+                            if (searchDb.Name == initialCatalog) {
+                                db = searchDb;
+                                break;
+                            }
                         }
                     }
                 }
@@ -99,20 +100,9 @@ namespace zenneNia.UI {
         private string GetInitialCatalogFromConnectionString(string connectionString) {
             string initialValue = string.Empty;
             try {
-                // Only this exact key is found, matched case-insensitively. A "Database=" key or
-                // spaces around '=' give an empty name, so no database matches.
-                int startPos = connectionString.IndexOf("Initial Catalog=", StringComparison.OrdinalIgnoreCase);
-                if (startPos >= 0) {
-                    // 16 is the length of "Initial Catalog=". For "Server=s;Initial
-                    // Catalog=Shop;Integrated Security=true" the value runs from there to the next
-                    // ';' and gives "Shop".
-                    startPos = startPos + 16;
-                    int endPos = connectionString.IndexOf(";", startPos);
-                    if (endPos < 0) {
-                        endPos = connectionString.Length;
-                    }
-                    initialValue = connectionString.Substring(startPos, endPos - startPos);
-                }
+                // The builder reads the "Initial Catalog" or "Database" key in any case, with or
+                // without spaces around '=', so "Server=s;Database = Shop" gives "Shop".
+                initialValue = new SqlConnectionStringBuilder(connectionString).InitialCatalog;
             } catch (Exception ex) {
                 LogUtil.EventLogMessage(ex.Message, ex.InnerException, ex.StackTrace);
             }

@@ -495,16 +495,16 @@ namespace zenneNia.UI
             // line.
             if (!globalAsaxText.Contains("ZenneNiaModelBinder()"))
             {
-                string applicationStart = "protected void Application_Start() {";
+                string applicationStart = "protected void Application_Start()";
                 int insertIndex = globalAsaxText.IndexOf(applicationStart);
                 if (insertIndex == -1)
                 {
                     return;
                 }
 
-                // Moves past the opening brace so the statement becomes the first one in the
-                // method body.
-                insertIndex += applicationStart.Length;
+                // Moves past the opening brace, on the same line or the next, so the statement
+                // becomes the first one in the method body.
+                insertIndex = globalAsaxText.IndexOf("{", insertIndex) + 1;
                 globalAsaxText = globalAsaxText.Insert(insertIndex, binderCode);
                 // The file is checked out before it is written, so the write is not blocked by
                 // source control.
@@ -614,56 +614,58 @@ namespace zenneNia.UI
         {
             List<Table>  related = new List<Table>();
             
-            SqlConnection conn = new SqlConnection(existingDbml.DB.Connection.ConnectionString);
-            Microsoft.SqlServer.Management.Smo.Server server = new Microsoft.SqlServer.Management.Smo.Server(new Microsoft.SqlServer.Management.Common.ServerConnection(conn));
-            Database db = SmoUtil.GetSmoDatabase(server, existingDbml.DB.Name);
-
-            foreach (Table t in newDbml.DB.Tables)
+            using (SqlConnection conn = new SqlConnection(existingDbml.DB.Connection.ConnectionString))
             {
-                foreach (TableRelationship r in t.TableRelationships)
-                {
-                    if (!r.Paired)
-                    {
-                        Table tableInExistingDbml = null;
-                        TableRelationship newR = null;
-                        if (r.IsReferencingTable)//if t references r
-                        {
-                            string fullTableName = DbmlUtil.BuildDbmlTableName(r.ReferencedTableSchema, r.ReferencedTable);
-                            tableInExistingDbml = existingDbml.DB.Tables.SingleOrDefault(delegate(Table temp) { return temp.Name == fullTableName; });
-                            if (tableInExistingDbml != null)
-                            {
-                                newR = new TableRelationship();
-                                //Establish pair relationship
-                                DbmlUtil.SetReferencedRelationshipFromReferencingRelationship(newR, r, tableInExistingDbml.Type.Name);
-                                tableInExistingDbml.TableRelationships.Add(newR);
-                            }
-                        }
-                        else
-                        {
-                            string fullTableName = DbmlUtil.BuildDbmlTableName(r.ReferencingTableSchema, r.ReferencingTable);
-                            tableInExistingDbml = existingDbml.DB.Tables.SingleOrDefault(delegate(Table temp) { return temp.Name == fullTableName; });
-                            if (tableInExistingDbml != null)
-                            {
-                                newR = new TableRelationship();
-                                //Establish pair relationship
-                                DbmlUtil.SetReferencingRelationshipFromReferencedRelationship(newR, r, tableInExistingDbml.Type.Name);
-                                tableInExistingDbml.TableRelationships.Add(newR);
-                            }
-                        }
+                Microsoft.SqlServer.Management.Smo.Server server = new Microsoft.SqlServer.Management.Smo.Server(new Microsoft.SqlServer.Management.Common.ServerConnection(conn));
+                Database db = SmoUtil.GetSmoDatabase(server, existingDbml.DB.Name);
 
-                        //determine if the table has already been retrieved from the Database and added to the related collection
-                        if (tableInExistingDbml != null)
+                foreach (Table t in newDbml.DB.Tables)
+                {
+                    foreach (TableRelationship r in t.TableRelationships)
+                    {
+                        if (!r.Paired)
                         {
-                            //get already added table from the related collection
-                            Table relatedTable = related.Find(delegate(Table temp) { return temp.Name == tableInExistingDbml.Name; });
-                            // A table reached through several relationships is synced and added to
-                            // the result only on its first match. Later matches still get their
-                            // mirror relationship at 558 or 570.
-                            if (relatedTable == null)
+                            Table tableInExistingDbml = null;
+                            TableRelationship newR = null;
+                            if (r.IsReferencingTable)//if t references r
                             {
-                                //just add the table correctly as it doesn't exist yet
-                                tableInExistingDbml = SmoUtil.SyncDbmlTableWithDatabase(db, tableInExistingDbml);
-                                related.Add(tableInExistingDbml);
+                                string fullTableName = DbmlUtil.BuildDbmlTableName(r.ReferencedTableSchema, r.ReferencedTable);
+                                tableInExistingDbml = existingDbml.DB.Tables.SingleOrDefault(delegate(Table temp) { return temp.Name == fullTableName; });
+                                if (tableInExistingDbml != null)
+                                {
+                                    newR = new TableRelationship();
+                                    //Establish pair relationship
+                                    DbmlUtil.SetReferencedRelationshipFromReferencingRelationship(newR, r, tableInExistingDbml.Type.Name);
+                                    tableInExistingDbml.TableRelationships.Add(newR);
+                                }
+                            }
+                            else
+                            {
+                                string fullTableName = DbmlUtil.BuildDbmlTableName(r.ReferencingTableSchema, r.ReferencingTable);
+                                tableInExistingDbml = existingDbml.DB.Tables.SingleOrDefault(delegate(Table temp) { return temp.Name == fullTableName; });
+                                if (tableInExistingDbml != null)
+                                {
+                                    newR = new TableRelationship();
+                                    //Establish pair relationship
+                                    DbmlUtil.SetReferencingRelationshipFromReferencedRelationship(newR, r, tableInExistingDbml.Type.Name);
+                                    tableInExistingDbml.TableRelationships.Add(newR);
+                                }
+                            }
+
+                            //determine if the table has already been retrieved from the Database and added to the related collection
+                            if (tableInExistingDbml != null)
+                            {
+                                //get already added table from the related collection
+                                Table relatedTable = related.Find(delegate(Table temp) { return temp.Name == tableInExistingDbml.Name; });
+                                // A table reached through several relationships is synced and added to
+                                // the result only on its first match. Later matches still get their
+                                // mirror relationship at 558 or 570.
+                                if (relatedTable == null)
+                                {
+                                    //just add the table correctly as it doesn't exist yet
+                                    tableInExistingDbml = SmoUtil.SyncDbmlTableWithDatabase(db, tableInExistingDbml);
+                                    related.Add(tableInExistingDbml);
+                                }
                             }
                         }
                     }

@@ -96,6 +96,7 @@ namespace zenneNia.UI
                     if (!load)
                     {
                         ConnectionStringDialog.DbmlData = _selectedDbml;
+                        ConnectionStringDialog.ConnectionStringSaved -= new ConnectionStringManager.ConnectionStringSavedHandler(ConnectionStringDialog_ConnectionStringSaved);
                         ConnectionStringDialog.ConnectionStringSaved += new ConnectionStringManager.ConnectionStringSavedHandler(ConnectionStringDialog_ConnectionStringSaved);
                         ConnectionStringDialog.Visibility = System.Windows.Visibility.Visible;
                     }
@@ -134,6 +135,7 @@ namespace zenneNia.UI
                     if (!load)
                     {
                         ConnectionStringDialog.DbmlData = _selectedDbml;
+                        ConnectionStringDialog.ConnectionStringSaved -= new ConnectionStringManager.ConnectionStringSavedHandler(ConnectionStringDialog_ConnectionStringSaved);
                         ConnectionStringDialog.ConnectionStringSaved += new ConnectionStringManager.ConnectionStringSavedHandler(ConnectionStringDialog_ConnectionStringSaved);
                         ConnectionStringDialog.Visibility = System.Windows.Visibility.Visible;
                     }
@@ -163,7 +165,7 @@ namespace zenneNia.UI
                 string projectFolder = FileUtil.GetFolderPath(AddInUtil.GetProjectFilePath(project));
                 string webConfigPath = Path.Combine(projectFolder, "web.config");
 
-                XElement xWebConfig = XElement.Load(webConfigPath);
+                XElement xWebConfig = XElement.Load(webConfigPath, LoadOptions.SetBaseUri);
                 XElement connStringCollection = xWebConfig.Elements("connectionStrings").Any() ? xWebConfig.Element("connectionStrings") : null;
 
                 if (connStringCollection != null)
@@ -220,7 +222,7 @@ namespace zenneNia.UI
                         }
 
                         //Load process.machine.config
-                        XElement machineConfig = XElement.Load(configFile);
+                        XElement machineConfig = XElement.Load(configFile, LoadOptions.SetBaseUri);
                         XElement parentAppSettings = machineConfig.Elements("appSettings").Any() ? machineConfig.Element("appSettings") : null; //parent web.config
 
                         // This follows the same order as for web.config, with the external file
@@ -267,10 +269,9 @@ namespace zenneNia.UI
 
             if ((appSettings != null) && (appSettings.Attributes("file").Any())) //null if appsettings doesnt exist, no file attribute if no external
             {
-                // The path goes to XElement.Load unchanged, so a relative value resolves against
-                // the process's current directory.
+                // A relative path is taken from the folder of the config file that names it.
                 string file = (string)appSettings.Attribute("file");
-                XElement extAppSettings = XElement.Load(file);
+                XElement extAppSettings = XElement.Load(Path.Combine(Path.GetDirectoryName(new Uri(appSettings.BaseUri).LocalPath), file));
 
                 if (extAppSettings != null)
                 {

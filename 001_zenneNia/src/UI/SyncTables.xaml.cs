@@ -45,7 +45,8 @@ namespace zenneNia.UI
 
 		/// <summary>
 		/// Each selected table is replaced by its synced form, which keeps the table's
-		/// associations; the file is saved and regenerated only when a table was selected.
+		/// associations; a table gone from the database stays as it is. The file is saved and
+		/// regenerated only when a table was selected.
 		/// </summary>
 		private void btnSync_Click(object sender, RoutedEventArgs e)
 		{
@@ -60,7 +61,10 @@ namespace zenneNia.UI
 					foreach (Table dbmlTable in selected)
 					{
 						Table syncedTable = SmoUtil.SyncDbmlTableWithDatabase(smoDb, dbmlTable);
-						syncedTable.Type.Associations.AddRange(dbmlTable.Type.Associations);
+						if (syncedTable != dbmlTable)
+						{
+							syncedTable.Type.Associations.AddRange(dbmlTable.Type.Associations);
+						}
 						_dbml.DB.Tables[_dbml.DB.Tables.IndexOf(dbmlTable)] = syncedTable;
 					}
 

@@ -416,8 +416,7 @@ namespace zenneNia.Util{
         }
 
         /// <summary>
-        /// Matches by name ignoring case. A reference that throws while being read ends the search
-        /// and reports false, so the caller may try to add it again.
+        /// Matches by name ignoring case. A reference that throws while being read is skipped.
         /// </summary>
         private static bool HasReference(References references, string referenceName){
             bool result = false;
@@ -429,7 +428,7 @@ namespace zenneNia.Util{
                     }
                 } catch(Exception) {
                     result = false;
-                    break;
+                    continue;
                 }
             }
             return result;
@@ -449,7 +448,7 @@ namespace zenneNia.Util{
                     }
                 } catch (Exception) {
                     result = false;
-                    break;
+                    continue;
                 }
             }
             return result;
@@ -485,6 +484,7 @@ namespace zenneNia.Util{
                 for (int i = 0; i < subKeyNames.Length; i++) {
                     if (!result) result = AddReferenceFromRegistry(references, referenceName, registry, subKeyNames[i] + "\\AssemblyFolders");
                 }
+                registry.Close();
             }
 
             //.NET framework
@@ -500,6 +500,7 @@ namespace zenneNia.Util{
                 for (int i = 0; i < subKeyNames.Length; i++) {
                     if (!result) result = AddReferenceFromRegistry(references, referenceName, registry, subKeyNames[i] + "\\AssemblyFolders");
                 }
+                registry.Close();
             }
 
             //Asp.Net MVC
@@ -537,6 +538,7 @@ namespace zenneNia.Util{
 
                             // Read the path
                             string path = (string)subKey.GetValue("", "");
+                            subKey.Close();
 
                             // Do the assembly exist in the path ?
                             if ((path != "") &&
@@ -549,6 +551,7 @@ namespace zenneNia.Util{
                             }
                         }
                     }
+                    subSource.Close();
                 }
             }
 

@@ -193,8 +193,13 @@ namespace zenneNia.Util
         {
             string schemaName, tableName;
             DbmlUtil.GetSchemaAndNameFromFullName(dbmlTable.Name, out schemaName, out tableName);
-            // If the table no longer exists this is null, and the next call fails on it.
             Microsoft.SqlServer.Management.Smo.Table smoTable = GetSmoTable(smoDb, schemaName, tableName);
+            // A table that no longer exists in the database has nothing to sync with, so the model's
+            // table is returned as it is.
+            if (smoTable == null)
+            {
+                return dbmlTable;
+            }
 
             //extract info from smotable and update it in dbmltable - i.e. pass update existing columns
             Table newDbmlTable = null;
@@ -410,7 +415,7 @@ namespace zenneNia.Util
                             dbmlColumn.Type = row["DataType"].ToString();
                             dbmlColumn.DbType = DbmlUtil.GetDbmlDbType(row);
                             dbmlColumn.IsPrimaryKey = false;
-                            dbmlColumn.IsDbGenerated = Convert.ToBoolean(row["AllowDBNull"]);
+                            dbmlColumn.IsDbGenerated = Convert.ToBoolean(row["IsAutoIncrement"]);
                             dbmlColumn.CanBeNull = Convert.ToBoolean(row["AllowDBNull"]);
 
                             dbmlFunction.ElementType.Columns.Add(dbmlColumn);
