@@ -33,9 +33,10 @@ namespace zenneNia.CodeGen.Util
 
 		public static string GetTableNameFromDbmlTableName( string schemaName, string dbmlTableName )
 		{
-			// Keeps only the text after the first dot; schemaName is not used, and a name with no
-			// dot is returned whole.
-			string tableName = dbmlTableName.Substring( dbmlTableName.IndexOf( "." ) + 1 );		
+			// The name part of GetSchemaAndNameFromFullName, so "dbo.[group]" gives "group";
+			// schemaName is not used, and a name with no dot throws.
+			string schema, tableName;
+			GetSchemaAndNameFromFullName( dbmlTableName, out schema, out tableName );
 			return tableName;
 		}
 
