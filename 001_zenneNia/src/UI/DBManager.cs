@@ -296,7 +296,7 @@ namespace zenneNia.UI
                     //files will be saved in the next step.. so make sure the solution will allow it
                     //causes a "passive edit" which can be cancelled when the file is saved
                     AddInUtil.CheckFileOutOfSourceControl(_parent.DTE, dataModelProject.FileName);
-                    // Both the project file and the DBML are checked out before the save at 263,
+                    // Both the project file and the DBML are checked out before the save below,
                     // because that save and the custom tool change them.
                     AddInUtil.CheckFileOutOfSourceControl(_parent.DTE, _dbml.FilePath);
                     xml.Save(_dbml.FilePath);
@@ -314,7 +314,7 @@ namespace zenneNia.UI
                     foreach (Microsoft.SqlServer.Management.Smo.Table t in Tables.SelectedItems)
                     {
                         // Names are matched in schema-qualified form, the same form used when the
-                        // tables were converted at 204.
+                        // tables were converted above.
                         Table dbmlTable = _dbml.DB.Tables.Find(delegate(Table temp) { return temp.Name == DbmlUtil.BuildDbmlTableName(t.Schema, t.Name); });
                         //class partial
                         AddInUtil.AddClassFromSimpleTemplate(
@@ -413,7 +413,7 @@ namespace zenneNia.UI
                     AddModelBinderCodeToGlobalAsax(webProject, commonNamespace);
 
                     // When no web project exists, webProject is the data model project, which
-                    // already received this reference at 358.
+                    // already received this reference above.
                     if (dataModelProject != webProject)
                     {
                         AddInUtil.AddAssemblyReferenceFromSpecificPath(webProject, "Microsoft.Web.Mvc.DataAnnotations", installationFolderPath);
@@ -659,7 +659,7 @@ namespace zenneNia.UI
                                 Table relatedTable = related.Find(delegate(Table temp) { return temp.Name == tableInExistingDbml.Name; });
                                 // A table reached through several relationships is synced and added to
                                 // the result only on its first match. Later matches still get their
-                                // mirror relationship at 558 or 570.
+                                // mirror relationship above.
                                 if (relatedTable == null)
                                 {
                                     //just add the table correctly as it doesn't exist yet
