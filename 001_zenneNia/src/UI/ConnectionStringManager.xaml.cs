@@ -129,7 +129,7 @@ namespace zenneNia.UI {
             fadeOutAnimation.From = 1;
             fadeOutAnimation.To = 0;
             // Only opacity is animated. The text stays Visible at opacity 0 after four seconds.
-            fadeOutAnimation.Duration = new Duration(TimeSpan.FromSeconds((double)4));
+            fadeOutAnimation.Duration = new Duration(TimeSpan.FromSeconds(4));
             // The target is found by name in this control's namescope, so the x:Name in the XAML
             // must stay in step.
             Storyboard.SetTargetName(fadeOutAnimation, this.TestResult.Name);

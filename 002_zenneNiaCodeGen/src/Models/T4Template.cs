@@ -8,7 +8,6 @@ namespace zenneNia.CodeGen.Models
     using Microsoft.VisualStudio.TextTemplating.VSHost;
     using VSInterfaces::Microsoft.VisualStudio.TextTemplating.VSHost;
     using Microsoft.VisualStudio.Shell;
-    using Microsoft.VisualStudio.Shell.Interop;
 
     // ReSharper disable SuggestUseVarKeywordEvident
 
@@ -58,7 +57,7 @@ namespace zenneNia.CodeGen.Models
                 ITextTemplating textTemplating = (ITextTemplating)Package.GetGlobalService(typeof(STextTemplating));
                 // The path goes along with the text so the engine can identify the template; no
                 // callback or project hierarchy is supplied.
-                gen = textTemplating.ProcessTemplate(TemplateFilePath, content, (ITextTemplatingCallback)null, (IVsHierarchy)null);
+                gen = textTemplating.ProcessTemplate(TemplateFilePath, content, null, null);
             }
             catch (Exception ex)
             {
