@@ -202,8 +202,7 @@ namespace zenneNia.Util
             }
 
             //extract info from smotable and update it in dbmltable - i.e. pass update existing columns
-            Table newDbmlTable = null;
-            newDbmlTable = GetDbmlTableFromSmoTable(smoTable);
+            Table newDbmlTable = GetDbmlTableFromSmoTable(smoTable);
 
             if (dbmlTable.TableRelationships == null)
             {

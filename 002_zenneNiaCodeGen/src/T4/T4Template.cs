@@ -104,14 +104,11 @@ namespace zenneNia.CodeGen.T4
 	
 		private void CollectErrorsAndWarningIntoTheResult( TextTemplateHost host, TemplateRunResult result )
 		{
-			CompilerError error;
-
 			if ( host.Errors.HasWarnings )
 			{
 				result.Result = RunResult.Warning;
-				foreach ( CompilerError item in host.Errors )
+				foreach ( CompilerError error in host.Errors )
 				{
-					error = item; 
 					if ( error.IsWarning )
 					result.Warnings.Add( new T4Error
 					{
@@ -124,9 +121,8 @@ namespace zenneNia.CodeGen.T4
 			if ( host.Errors.HasErrors )
 			{
 				result.Result = RunResult.Error;
-				foreach ( CompilerError item in host.Errors )
+				foreach ( CompilerError error in host.Errors )
 				{
-					error = item; 
 					if ( !error.IsWarning )
 						result.Errors.Add( new T4Error
 						{
