@@ -13,12 +13,12 @@ namespace zenneNia.UI
 {
     using LogUtil = zenneNia.CodeGen.Util.LogUtil;
 
+    /// <summary>
+    /// Shows the tables and stored procedures of one DBML so the user can pick some and remove
+    /// them from its file.
+    /// </summary>
     public partial class RemoveTables : UserControl, IChildUserControl
     {
-        /// <summary>
-        /// Shows the tables and stored procedures of one DBML so the user can pick some and remove
-        /// them from its file.
-        /// </summary>
         private DbmlData _dbml;
         private IUserControlParent _parent;
         /// <summary>

@@ -257,7 +257,7 @@ namespace zenneNia.Util
 
         /// <summary>
         /// Builds a model table with default names from the schema, e.g. table "order_item" becomes
-        /// type "OrderItem" and member "OrderItems", if those helpers behave as named.
+        /// type "OrderItem" and member "OrderItems".
         /// </summary>
         public static Table GetDbmlTableFromSmoTable(Microsoft.SqlServer.Management.Smo.Table smoTable)
         {
